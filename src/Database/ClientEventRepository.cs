@@ -176,13 +176,11 @@ namespace SyncLib.Database
 
         public override List<Event> ClearEvents()
         {
-            // The query is materialised only at the return, after the delete has run, so the
-            // returned list may not hold the deleted rows.
-            var events = GetAll();
+            var events = GetAll().ToList();
 
             Context.Database.ExecuteSqlCommand("DELETE FROM Event");
 
-            return events.ToList();
+            return events;
         }
 
         public override bool Truncate()

@@ -49,7 +49,7 @@ namespace SyncLib.Replica
                     { "replica", this },
                     { "info", pInitializer.Info },
                     { "pFilesystemActions", _ClientFileSystemActions }
-                });
+                }.OnType<Archive.Archive>());
 
             // The timer component is created after the archive exists and is then shared with it,
             // so both read and write the same sync stamps.

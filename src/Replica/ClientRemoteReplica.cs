@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using SyncLib.Database;
 using SyncLib.Messaging;
+using SyncLib.Node;
 using SyncLib.Syncing;
 using SyncLib.Utilities;
 using RequestMessages = SyncLib.Messaging.Messages.Request;

@@ -1,0 +1,26 @@
+using System;
+using System.Collections.Generic;
+
+namespace SyncLib.Archive
+{
+    public interface IArchiveDataFactory
+    {
+        List<string> GetAccounts();
+    }
+
+    /// <summary>
+    /// Account data of a workspace on this client, where the signed-in user is the one account.
+    /// </summary>
+    public class ArchiveDataFactory : IArchiveDataFactory
+    {
+        public ArchiveDataFactory(string nmsa)
+        {
+            // Every workspace is synced by the same signed-in user, so the name is not kept.
+        }
+
+        public List<string> GetAccounts()
+        {
+            return new List<string> { Environment.UserName };
+        }
+    }
+}
