@@ -40,9 +40,6 @@ namespace SyncLib.Archive
         bool NodeExists(string pRelativePath, bool pIncludeHidden);
     }
 
-    /// <summary>
-    /// The index of a local replica in its SQLite archive, and the disk work that keeps both in step.
-    /// </summary>
     public class Archive : IArchive
     {
         private readonly object _lock = new object();
@@ -64,9 +61,6 @@ namespace SyncLib.Archive
 
         private string Workspace => _replica.WorkspaceName;
 
-        /// <summary>
-        /// Runs the work on a new "archive" unit of work, one caller at a time.
-        /// </summary>
         private T Use<T>(Func<IArchiveUnitOfWork, T> pWork)
         {
             lock (_lock)
@@ -123,9 +117,6 @@ namespace SyncLib.Archive
             }
         }
 
-        /// <summary>
-        /// Writes the path's index row from the disk: size, mtime, hash and attributes.
-        /// </summary>
         private void WriteRow(IArchiveUnitOfWork db, string pPath)
         {
             var file = new FileInfo(_fileSystem.FullPath(pPath));

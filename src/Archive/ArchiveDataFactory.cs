@@ -8,9 +8,6 @@ namespace SyncLib.Archive
         List<string> GetAccounts();
     }
 
-    /// <summary>
-    /// Account data of a workspace on this client, where the signed-in user is the one account.
-    /// </summary>
     public class ArchiveDataFactory : IArchiveDataFactory
     {
         public ArchiveDataFactory(string nmsa)

@@ -21,9 +21,6 @@ namespace SyncLib.Archive
         void ApplyDelta(string pRelativePath, BraberiaFileDelta delta, string pTargetFile);
     }
 
-    /// <summary>
-    /// The disk work of a local replica, on paths relative to its root folder.
-    /// </summary>
     public class FileSystemActions : IFileSystemActions
     {
         private readonly LocalReplica _replica;

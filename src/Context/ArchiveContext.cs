@@ -14,10 +14,6 @@ namespace DB.Context
         int SaveChanges();
     }
 
-    /// <summary>
-    /// Entity Framework context over one SQLite archive file; opening it creates the missing tables
-    /// from the schema script that ships with the library.
-    /// </summary>
     [DbConfigurationType(typeof(BraberiaContextConfig))]
     public class ArchiveContext : DbContext, IArchiveContext
     {

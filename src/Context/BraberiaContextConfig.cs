@@ -11,9 +11,6 @@ namespace DB.Context
         Client
     }
 
-    /// <summary>
-    /// Entity Framework configuration of the archive contexts; the client type uses System.Data.SQLite.
-    /// </summary>
     public class BraberiaContextConfig : DbConfiguration
     {
         public static SqlConfigurationType SqlType { get; set; }

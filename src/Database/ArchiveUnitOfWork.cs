@@ -11,9 +11,6 @@ namespace SyncLib.Database
         void Save();
     }
 
-    /// <summary>
-    /// The repositories of one archive context, saved together.
-    /// </summary>
     public class ArchiveUnitOfWork : IArchiveUnitOfWork
     {
         private readonly ArchiveContext _context;

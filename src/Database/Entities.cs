@@ -27,9 +27,6 @@ namespace SyncLib.Database
         public bool IsHighPriority => HighPriority == true.ToString();
     }
 
-    /// <summary>
-    /// Index row of one file or folder of the replica, by its path relative to the root.
-    /// </summary>
     public class Node
     {
         public string WorkspaceName { get; set; }
@@ -43,18 +40,12 @@ namespace SyncLib.Database
         public bool ReadOnly { get; set; }
         public string Parent { get; set; }
 
-        /// <summary>
-        /// The path of the folder that holds the path, "" for the root.
-        /// </summary>
         public static string ParentOf(string pPath)
         {
             return pPath.Contains('/') ? pPath.Substring(0, pPath.LastIndexOf('/')) : "";
         }
     }
 
-    /// <summary>
-    /// A named value of the archive, such as a sync stamp.
-    /// </summary>
     public class Setting
     {
         public string Name { get; set; }

@@ -14,9 +14,6 @@ namespace SyncLib.Database
         bool HighPriority { get; }
     }
 
-    /// <summary>
-    /// What a new client event or an event query is made of.
-    /// </summary>
     public class ClientEventInfo : IClientEventInfo
     {
         public string Path { get; set; }

@@ -6,9 +6,6 @@ using System.Linq.Expressions;
 
 namespace SyncLib.Database
 {
-    /// <summary>
-    /// Queries and adds one entity type of an archive context.
-    /// </summary>
     public abstract class Repository<TEntity> where TEntity : class
     {
         protected readonly ArchiveContext _context;
@@ -34,9 +31,6 @@ namespace SyncLib.Database
         }
     }
 
-    /// <summary>
-    /// Events of an archive: the rules are the overrides', lookups by path and creation are shared.
-    /// </summary>
     public abstract class EventRepository : Repository<Event>
     {
         protected EventRepository(ArchiveContext context)
@@ -93,9 +87,6 @@ namespace SyncLib.Database
         }
     }
 
-    /// <summary>
-    /// Index rows of an archive; the lookups and deletes are the overrides'.
-    /// </summary>
     public abstract class NodeRepository : Repository<Node>
     {
         protected NodeRepository(ArchiveContext context)
@@ -117,9 +108,6 @@ namespace SyncLib.Database
         public abstract Node GetByHashAndSize(string pHash, long pSize, string pWorkspaceName);
     }
 
-    /// <summary>
-    /// Named values of an archive, read and written by name.
-    /// </summary>
     public class SettingRepository : Repository<Setting>
     {
         public SettingRepository(ArchiveContext context)

@@ -3,9 +3,6 @@ using Unity;
 
 namespace SyncLib.Ioc
 {
-    /// <summary>
-    /// The library's one Unity container, with the library's own client types registered.
-    /// </summary>
     public static class SynclibContainer
     {
         private static IUnityContainer _container;

@@ -3,9 +3,6 @@ using System;
 
 namespace SyncLib.Messaging.Messages.Request
 {
-    /// <summary>
-    /// What every request names: the sync it belongs to and the workspace.
-    /// </summary>
     public abstract record RequestMessage(Guid SyncID, string WorkspaceName);
 
     public record FullSyncRequired(Guid SyncID, string WorkspaceName) : RequestMessage(SyncID, WorkspaceName)

@@ -20,9 +20,6 @@ namespace SyncLib.Node
     {
     }
 
-    /// <summary>
-    /// A file or folder of a replica, by its path relative to the replica's root.
-    /// </summary>
     public abstract class NodeInfo : INodeInfo
     {
         public string Path { get; set; }

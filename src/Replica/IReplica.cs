@@ -7,18 +7,12 @@ using System.Collections.Generic;
 
 namespace SyncLib.Replica
 {
-    /// <summary>
-    /// What is read from the replica that a file is copied from.
-    /// </summary>
     public interface IReplica
     {
         byte[] GetFile(IFileNode pNode, long pStartByte, long pEndByte);
         BraberiaFileDelta GetFileDelta(string pRelativePath, BraberiaFileSignature signature);
     }
 
-    /// <summary>
-    /// The members a caller uses on a local replica resolved from the container.
-    /// </summary>
     public interface ILocalReplica : IReplica
     {
         event EventHandler IndexingStarted;

@@ -4,9 +4,6 @@ using System.IO;
 
 namespace SyncLib.Replica
 {
-    /// <summary>
-    /// What a local replica is built from: its folder, archive, ids, path filter and temp folder.
-    /// </summary>
     public class LocalReplicaInitializer
     {
         public DirectoryInfo Root { get; set; }

@@ -11,9 +11,6 @@ using ResponseMessages = SyncLib.Messaging.Messages.Response;
 
 namespace SyncLib.Replica
 {
-    /// <summary>
-    /// A replica on a sync server, reached by request messages through a sync client.
-    /// </summary>
     public abstract class RemoteReplica : IReplica
     {
         protected RemoteReplica(ISyncClient pClient, string pWorkspaceName)

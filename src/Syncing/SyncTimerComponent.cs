@@ -14,9 +14,6 @@ namespace SyncLib.Syncing
         long LastSyncDstampFromDatabase { get; }
     }
 
-    /// <summary>
-    /// The stamps of the last sync and the last full sync, kept in the archive's settings and logged.
-    /// </summary>
     public class SyncTimerComponent : ISyncTimerComponent
     {
         private readonly ILog _log;

@@ -2,9 +2,6 @@ using log4net;
 
 namespace Utilities
 {
-    /// <summary>
-    /// The log4net logger of each workspace's sync log.
-    /// </summary>
     public static class SyncLog
     {
         public static ILog GetLogger(string pWorkspaceName)

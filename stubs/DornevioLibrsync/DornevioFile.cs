@@ -9,9 +9,6 @@ using System.Security.Cryptography;
 
 namespace DornevioLibrsync.DornevioFile
 {
-    /// <summary>
-    /// Block signature of a file: the MD5 hash of each block of BlockSize bytes.
-    /// </summary>
     public class BraberiaFileSignature
     {
         public int BlockSize { get; set; }

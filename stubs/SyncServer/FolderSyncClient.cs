@@ -16,9 +16,6 @@ using Response = SyncLib.Messaging.Messages.Response;
 
 namespace SyncServer
 {
-    /// <summary>
-    /// Answers sync requests from the files of one folder; stamps are the files' write times.
-    /// </summary>
     public class FolderSyncClient : ISyncClient
     {
         private readonly DirectoryInfo _folder;
