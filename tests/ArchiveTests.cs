@@ -87,21 +87,21 @@ public class ArchiveTests
     public void NodeLookupsAndDeletes()
     {
         using var db = Open();
-        foreach (var path in new[] { "d", "d/x", "dx" })
+        foreach (var path in new[] { "d_", "d_/x", "dx" })
         {
             AddNode(db, path, NodeType.Directory);
         }
-        AddNode(db, "d/x/f", NodeType.File, "h", 5);
+        AddNode(db, "d_/x/f", NodeType.File, "h", 5);
         AddNode(db, "dx/f", NodeType.File, "h", 5);
         db.Save();
-        Assert.Equal("d/x", db.Nodes.GetByParent("d", "w").Single().Path);
-        Assert.Equal("d/x/f", db.Nodes.GetNewNodes("d/x", null, "w").Single().Path);
+        Assert.Equal("d_/x", db.Nodes.GetByParent("d_", "w").Single().Path);
+        Assert.Equal("d_/x/f", db.Nodes.GetNewNodes("d_/x", null, "w").Single().Path);
         Assert.Null(db.Nodes.GetByHashAndSize("h", 6, "w"));
         Assert.NotNull(db.Nodes.GetByHashAndSize("h", 5, "w"));
-        db.Nodes.DeleteNode("dx/f", "w", NodeType.File);
-        Assert.Equal(new[] { "d", "d/x", "d/x/f", "dx" }, db.Nodes.GetAll().Select(n => n.Path).ToList().OrderBy(p => p, StringComparer.Ordinal));
-        db.Nodes.DeleteNode("d", "w", NodeType.Directory);
-        Assert.Equal("dx", db.Nodes.GetAll().Single().Path);
+        db.Nodes.DeleteNode("d_/x/f", "w", NodeType.File);
+        Assert.Equal(new[] { "d_", "d_/x", "dx", "dx/f" }, db.Nodes.GetAll().Select(n => n.Path).ToList().OrderBy(p => p, StringComparer.Ordinal));
+        db.Nodes.DeleteNode("d_", "w", NodeType.Directory);
+        Assert.Equal(new[] { "dx", "dx/f" }, db.Nodes.GetAll().Select(n => n.Path).ToList().OrderBy(p => p, StringComparer.Ordinal));
         Assert.True(db.Nodes.Truncate());
         Assert.Empty(db.Nodes.GetAll());
     }

@@ -33,9 +33,9 @@ namespace SyncLib.Database
 
         public override void DeleteTree(string pPath, string pWorkspace)
         {
-            // Removes all descendants by prefix using the platform separator; the node itself is
-            // removed after.
-            _eventContext.Database.ExecuteSqlCommand("DELETE FROM Nodes WHERE Path like @path;", new SQLiteParameter("@path", pPath + Path.DirectorySeparatorChar + "%"));
+            // Removes all descendants by prefix using the stored forward slash, with LIKE wildcards
+            // in the path escaped; the node itself is removed after.
+            _eventContext.Database.ExecuteSqlCommand("DELETE FROM Nodes WHERE Path like @path ESCAPE '!';", new SQLiteParameter("@path", pPath.Replace("!", "!!").Replace("%", "!%").Replace("_", "!_") + "/%"));
             DeleteByPath(pPath, pWorkspace);
         }
 
