@@ -96,7 +96,7 @@ public class ReplicaTests
         Assert.Equal("new", File.ReadAllText(P("t/f.txt")));
 
         var node = target.GetFileNode("f.txt");
-        target.UpdateNode(new FileNode { Path = node.Path, Hash = node.Hash, Hidden = true });
+        target.UpdateNode(new FileNode { Path = node.Path, Hash = node.Hash, Size = node.Size, Mtime = node.Mtime, Hidden = true });
         Assert.Null(target.GetNode("f.txt"));
 
         target.Delete("d", NodeType.Directory);
