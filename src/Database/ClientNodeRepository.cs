@@ -2,7 +2,6 @@ using DB.Context;
 using System.Collections.Generic;
 using System.Data.SQLite;
 using System.Linq;
-using System.IO;
 
 namespace SyncLib.Database
 {
