@@ -129,9 +129,9 @@ namespace SyncLib.Replica
             Archive.UpdateFile(pNode, pRemoteReplica, virusScanningTask, LoadCompleted);
         }
 
-        public override void UpdateFileRsync(IFileNode pNode, IReplica pRemoteReplica, BraberiaFileDelta delata, Action LoadCompleted = null)
+        public override void UpdateFileRsync(IFileNode pNode, IReplica pRemoteReplica, BraberiaFileDelta delta, Action LoadCompleted = null)
         {
-            Archive.UpdateFileRsync(pNode, pRemoteReplica, delata, LoadCompleted);
+            Archive.UpdateFileRsync(pNode, pRemoteReplica, delta, LoadCompleted);
         }
 
         public override void AddDirectory(IDirectoryNode pNode)

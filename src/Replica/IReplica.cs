@@ -27,7 +27,7 @@ namespace SyncLib.Replica
         void Delete(string pRelativePath, NodeType pNodeType);
         void AddFile(IFileNode pNode, IReplica pRemoteReplica, Action LoadCompleted = null);
         void UpdateFile(IFileNode pNode, IReplica pRemoteReplica, Action LoadCompleted = null);
-        void UpdateFileRsync(IFileNode pNode, IReplica pRemoteReplica, BraberiaFileDelta delata, Action LoadCompleted = null);
+        void UpdateFileRsync(IFileNode pNode, IReplica pRemoteReplica, BraberiaFileDelta delta, Action LoadCompleted = null);
         void AddDirectory(IDirectoryNode pNode);
         List<IFileNode> GetFiles(string pRelativePath);
         List<IDirectoryNode> GetDirectories(string pRelativePath);

@@ -93,7 +93,7 @@ namespace SyncLib.Replica
         public abstract void Delete(string pRelativePath, NodeType pNodeType);
         public abstract void AddFile(IFileNode pNode, IReplica pRemoteReplica, Action LoadCompleted = null);
         public abstract void UpdateFile(IFileNode pNode, IReplica pRemoteReplica, Action LoadCompleted = null);
-        public abstract void UpdateFileRsync(IFileNode pNode, IReplica pRemoteReplica, BraberiaFileDelta delata, Action LoadCompleted = null);
+        public abstract void UpdateFileRsync(IFileNode pNode, IReplica pRemoteReplica, BraberiaFileDelta delta, Action LoadCompleted = null);
         public abstract void AddDirectory(IDirectoryNode pNode);
         public abstract List<IFileNode> GetFiles(string pRelativePath);
         public abstract List<IDirectoryNode> GetDirectories(string pRelativePath);
