@@ -121,11 +121,11 @@ namespace SyncLib.Database
             bool parentFound = false;
             bool highPrio = false;
 
-            Event eventexit = GetByPath(pFilePath);
-            if (eventexit != null)
+            Event existingEvent = GetByPath(pFilePath);
+            if (existingEvent != null)
             {
                 // An event already pending for this path is left alone and no new one is created.
-                if (eventexit.SyncStatus == SyncStatus.Pending.ToString())
+                if (existingEvent.SyncStatus == SyncStatus.Pending.ToString())
                 {
                     return null;
                 }
