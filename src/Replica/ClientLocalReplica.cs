@@ -58,8 +58,8 @@ namespace SyncLib.Replica
 
             // Index events are re-raised with this replica as sender, so subscribers never see the
             // archive itself.
-            this.Archive.IndexingStarted += (sender, e) => { this.InvokeIndexStarted(this as object, e); };
-            this.Archive.IndexingCompleted += (sender, e) => { this.InvokeIndexCompleted(this as object, e); };
+            this.Archive.IndexingStarted += (sender, e) => { this.InvokeIndexStarted(this, e); };
+            this.Archive.IndexingCompleted += (sender, e) => { this.InvokeIndexCompleted(this, e); };
 
             this.Archive.UsePathFilter = true;
 
@@ -176,10 +176,9 @@ namespace SyncLib.Replica
 
         public override List<INodeInfo> GetNodes(string pRelativePath)
         {
-            var nodes = (Archive.GetNodes(pRelativePath, false));
             // Unlike the remote replica, this always filters, so a null base path filter throws
             // here.
-            return base.PathFilter.Filter(nodes);
+            return base.PathFilter.Filter(Archive.GetNodes(pRelativePath, false));
         }
 
         public override bool NodeExists(string pRelativePath)
