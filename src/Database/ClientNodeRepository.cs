@@ -27,14 +27,14 @@ namespace SyncLib.Database
 
         public override void DeleteByPath(string pPath, string pWorkspace)
         {
-            _eventContext.Database.ExecuteSqlCommand("DELETE FROM Nodes WHERE Path = @Path", new SQLiteParameter("@Path", pPath));
+            _context.Database.ExecuteSqlCommand("DELETE FROM Nodes WHERE Path = @Path", new SQLiteParameter("@Path", pPath));
         }
 
         public override void DeleteTree(string pPath, string pWorkspace)
         {
             // Removes all descendants by prefix using the stored forward slash, with LIKE wildcards
             // in the path escaped; the node itself is removed after.
-            _eventContext.Database.ExecuteSqlCommand("DELETE FROM Nodes WHERE Path like @path ESCAPE '!';", new SQLiteParameter("@path", pPath.Replace("!", "!!").Replace("%", "!%").Replace("_", "!_") + "/%"));
+            _context.Database.ExecuteSqlCommand("DELETE FROM Nodes WHERE Path like @path ESCAPE '!';", new SQLiteParameter("@path", pPath.Replace("!", "!!").Replace("%", "!%").Replace("_", "!_") + "/%"));
             DeleteByPath(pPath, pWorkspace);
         }
 

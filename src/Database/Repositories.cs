@@ -94,8 +94,6 @@ namespace SyncLib.Database
         {
         }
 
-        protected ArchiveContext _eventContext => _context;
-
         public abstract void DeleteByPath(string pPath, string pWorkspace);
         public abstract void DeleteTree(string pPath, string pWorkspace);
         public abstract IEnumerable<Node> GetByParent(string pPath, string pWorkspace);
